@@ -1,8 +1,7 @@
 using System;
-using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
-using System.Text;
 using System.Threading.Tasks;
 using WDTeenyInstaller.Analytics;
 using WDTeenyInstaller.Model;
@@ -17,27 +16,30 @@ namespace WDTeenyInstaller.Tests
         [Fact]
         public void EveryEventReachesTheLocalLogAsJson()
         {
-            var id = Guid.NewGuid().ToString();
+            var path = Path.Combine(Path.GetTempPath(), "WDTeenyInstaller.log");
+            File.Delete(path);
             var logger = AnalitycsLogger.Instance;
             Task.Run(() =>
             {
                 logger.LogInstallerLaunch();
                 logger.LogInstallerClose();
-                logger.LogVersionFailed("1.0", id);
-                logger.LogFailedConfigurationStatus(id, 1.5);
+                logger.LogVersionFailed("1.0", "2.0");
+                logger.LogFailedConfigurationStatus("bad", 1.5);
                 logger.LogSuccessConfigurationStatus(2.5);
-                logger.LogSoftwareDownloadStatus(true, id, "http://a/", 3.5, null);
-                logger.LogSoftwareDownloadStatus(false, id, "http://b/", null, "refused");
+                logger.LogSoftwareDownloadStatus(true, "App", "http://a/", 3.5, null);
+                logger.LogSoftwareDownloadStatus(false, "App", "http://b/", null, "refused");
             }).Wait(Wait);
 
-            var log = File.ReadAllText(Path.Combine(Path.GetTempPath(), "WDTeenyInstaller.log"));
-            Assert.Contains("{\"Event\":\"InstallerLaunch\"}", log);
-            Assert.Contains("{\"Event\":\"InstallerClose\"}", log);
-            Assert.Contains($"{{\"Event\":\"ConfigurationStatus\",\"Status\":\"Failed\",\"Time\":null,\"Error\":\"Version error [installedVersion: 1.0, currentVersion: {id}]\"}}", log);
-            Assert.Contains($"{{\"Event\":\"ConfigurationStatus\",\"Status\":\"Failed\",\"Time\":1.5,\"Error\":\"{id}\"}}", log);
-            Assert.Contains("{\"Event\":\"ConfigurationStatus\",\"Status\":\"Success\",\"Time\":2.5}", log);
-            Assert.Contains($"{{\"Event\":\"SoftwareDownloadStatus\",\"Status\":\"Success\",\"ProductName\":\"{id}\",\"Url\":\"http://a/\",\"Time\":3.5}}", log);
-            Assert.Contains($"{{\"Event\":\"SoftwareDownloadStatus\",\"Status\":\"Failed\",\"ProductName\":\"{id}\",\"Url\":\"http://b/\",\"Time\":null,\"Error\":\"refused\"}}", log);
+            Assert.Equal(new[]
+            {
+                "{'Event':'InstallerLaunch'}",
+                "{'Event':'InstallerClose'}",
+                "{'Event':'ConfigurationStatus','Status':'Failed','Time':null,'Error':'Version error [installedVersion: 1.0, currentVersion: 2.0]'}",
+                "{'Event':'ConfigurationStatus','Status':'Failed','Time':1.5,'Error':'bad'}",
+                "{'Event':'ConfigurationStatus','Status':'Success','Time':2.5}",
+                "{'Event':'SoftwareDownloadStatus','Status':'Success','ProductName':'App','Url':'http://a/','Time':3.5}",
+                "{'Event':'SoftwareDownloadStatus','Status':'Failed','ProductName':'App','Url':'http://b/','Time':null,'Error':'refused'}",
+            }, File.ReadAllLines(path).Select(line => line.Replace('"', '\'')));
         }
 
         [Fact]
@@ -50,21 +52,18 @@ namespace WDTeenyInstaller.Tests
                 var first = Guid.NewGuid().ToString();
                 var during = Guid.NewGuid().ToString();
 
-                // The first batch is held while another entry is logged, then accepted.
+                // The first batch is held while two more entries are logged, then accepted.
                 Task.Run(() => logger.LogFailedConfigurationStatus(first, null));
-                var body = Receive(listener, HttpStatusCode.OK, () =>
-                    Task.Run(() => logger.LogFailedConfigurationStatus(during, null)).Wait(Wait));
-                Assert.Contains(first, body);
-                foreach (var line in body.Split(new[] { "\r\n" }, StringSplitOptions.None))
+                var body = Receive(listener, HttpStatusCode.OK, () => Task.Run(() =>
                 {
-                    var parts = line.Split(new[] { ' ' }, 3);
-                    DateTime.ParseExact(parts[0], "O", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-                    Assert.Equal($"ci={Global.Instance.UserGuid}", parts[1]);
-                    Assert.StartsWith("{\"Event\":", parts[2]);
-                }
+                    logger.LogFailedConfigurationStatus(during, null);
+                    logger.LogInstallerClose();
+                }).Wait(Wait));
+                Assert.Contains(first, body);
 
-                // The follow-up batch carries only the entry logged meanwhile; it is refused.
+                // The follow-up batch carries only the entries logged meanwhile; it is refused.
                 body = Receive(listener, HttpStatusCode.InternalServerError, null);
+                Assert.Matches($@"^(\d{{4}}-\d\d-\d\dT[\d:.]+([+-]\d\d:\d\d|Z) ci={Global.Instance.UserGuid} {{.+}}(\r\n|$)){{2}}$", body);
                 Assert.Contains(during, body);
                 Assert.DoesNotContain(first, body);
 
@@ -81,11 +80,7 @@ namespace WDTeenyInstaller.Tests
             var context = pending.Result;
             Assert.Equal("POST", context.Request.HttpMethod);
             Assert.Equal("application/x-www-form-urlencoded", context.Request.ContentType);
-            string body;
-            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-            {
-                body = reader.ReadToEnd();
-            }
+            var body = new StreamReader(context.Request.InputStream).ReadToEnd();
             beforeAnswer?.Invoke();
             context.Response.StatusCode = (int)status;
             context.Response.Close();

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 
 namespace WDTeenyInstaller.Analytics
 {
-    /// <summary>
-    /// In-memory, thread-safe queue of log entries; raises Added after each new entry.
-    /// </summary>
     public class LogQueue
     {
         private readonly List<string> _items = new List<string>();
@@ -29,9 +26,7 @@ namespace WDTeenyInstaller.Analytics
             }
         }
 
-        /// <summary>
-        /// Removes exactly the given entries, so entries added since they were read stay queued.
-        /// </summary>
+        // Removes exactly these entries; those added meanwhile stay.
         public void DeleteItems(List<string> items)
         {
             lock (_items)

@@ -1,12 +1,7 @@
 namespace WDTeenyInstaller.Model
 {
-    /// <summary>
-    /// Event payloads that the analytics logger serialises to JSON.
-    /// </summary>
     public static class AnalyticsData
     {
-        // Installer.
-
         public static object CreateLaunchEvent()
         {
             return new { Event = "InstallerLaunch" };
@@ -17,8 +12,6 @@ namespace WDTeenyInstaller.Model
             return new { Event = "InstallerClose" };
         }
 
-        // Configuration.
-
         public static object CreateConfigurationFailedEvent(string error, double? time)
         {
             return new { Event = "ConfigurationStatus", Status = "Failed", Time = time, Error = error };
@@ -28,8 +21,6 @@ namespace WDTeenyInstaller.Model
         {
             return new { Event = "ConfigurationStatus", Status = "Success", Time = time };
         }
-
-        // Download.
 
         public static object CreateDownloadStatusSuccessEvent(string productName, string url, double? time)
         {
