@@ -24,7 +24,7 @@ namespace WDTeenyInstaller.Helpers
         protected override WebRequest GetWebRequest(Uri address)
         {
             var result = base.GetWebRequest(address);
-            var httpWebRequest = ((HttpWebRequest)result);
+            var httpWebRequest = result as HttpWebRequest;
             if (httpWebRequest != null)
                 httpWebRequest.Timeout = Timeout;
             return result;
