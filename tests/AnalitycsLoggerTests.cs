@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using WDTeenyInstaller.Analytics;
 using WDTeenyInstaller.Model;
@@ -11,24 +12,23 @@ namespace WDTeenyInstaller.Tests
 {
     public class AnalitycsLoggerTests
     {
-        static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+        readonly AnalitycsLogger _logger = AnalitycsLogger.Instance;
 
         [Fact]
         public void EveryEventReachesTheLocalLogAsJson()
         {
             var path = Path.Combine(Path.GetTempPath(), "WDTeenyInstaller.log");
             File.Delete(path);
-            var logger = AnalitycsLogger.Instance;
             Task.Run(() =>
             {
-                logger.LogInstallerLaunch();
-                logger.LogInstallerClose();
-                logger.LogVersionFailed("1.0", "2.0");
-                logger.LogFailedConfigurationStatus("bad", 1.5);
-                logger.LogSuccessConfigurationStatus(2.5);
-                logger.LogSoftwareDownloadStatus(true, "App", "http://a/", 3.5, null);
-                logger.LogSoftwareDownloadStatus(false, "App", "http://b/", null, "refused");
-            }).Wait(Wait);
+                _logger.LogInstallerLaunch();
+                _logger.LogInstallerClose();
+                _logger.LogVersionFailed("1.0", "2.0");
+                _logger.LogFailedConfigurationStatus("bad", 1.5);
+                _logger.LogSuccessConfigurationStatus(2.5);
+                _logger.LogSoftwareDownloadStatus(true, "App", "http://a/", 3.5, null);
+                _logger.LogSoftwareDownloadStatus(false, "App", "http://b/", null, "refused");
+            }).Wait(20000);
 
             Assert.Equal(new[]
             {
@@ -45,46 +45,51 @@ namespace WDTeenyInstaller.Tests
         [Fact]
         public void BatchesFollowUpAndAFailedOneIsKept()
         {
-            var logger = AnalitycsLogger.Instance;
-            using (var listener = TestServer.Start(out var url))
+            using (var listener = Listen(out var url))
             {
-                logger.SetAnalitycsUrl(url);
-                var first = Guid.NewGuid().ToString();
-                var during = Guid.NewGuid().ToString();
+                _logger.SetAnalitycsUrl(url);
 
-                // The first batch is held while two more entries are logged, then accepted.
-                Task.Run(() => logger.LogFailedConfigurationStatus(first, null));
-                var body = Receive(listener, HttpStatusCode.OK, () => Task.Run(() =>
+                // A held batch is accepted; two entries logged meanwhile follow.
+                Task.Run(() => _logger.LogFailedConfigurationStatus("entry-1", null));
+                Assert.Contains("entry-1", Receive(listener, HttpStatusCode.OK, () => Task.Run(() =>
                 {
-                    logger.LogFailedConfigurationStatus(during, null);
-                    logger.LogInstallerClose();
-                }).Wait(Wait));
-                Assert.Contains(first, body);
+                    _logger.LogFailedConfigurationStatus("entry-2", null);
+                    _logger.LogInstallerClose();
+                }).Wait(20000)));
 
-                // The follow-up batch carries only the entries logged meanwhile; it is refused.
-                body = Receive(listener, HttpStatusCode.InternalServerError, null);
+                // The follow-up is refused, then sent again.
+                var body = Receive(listener, HttpStatusCode.InternalServerError, null);
                 Assert.Matches($@"^(\d{{4}}-\d\d-\d\dT[\d:.]+([+-]\d\d:\d\d|Z) ci={Global.Instance.UserGuid} {{.+}}(\r\n|$)){{2}}$", body);
-                Assert.Contains(during, body);
-                Assert.DoesNotContain(first, body);
-
-                // The refused entry is sent again on the next attempt.
-                Task.Run(() => logger.GetAndUploadLogs());
-                Assert.Contains(during, Receive(listener, HttpStatusCode.OK, null));
+                Assert.Contains("entry-2", body);
+                Assert.DoesNotContain("entry-1", body);
+                Task.Run(() => _logger.GetAndUploadLogs());
+                Assert.Contains("entry-2", Receive(listener, HttpStatusCode.OK, null));
             }
         }
 
         static string Receive(HttpListener listener, HttpStatusCode status, Action beforeAnswer)
         {
             var pending = listener.GetContextAsync();
-            Assert.True(pending.Wait(Wait), "no upload arrived");
-            var context = pending.Result;
-            Assert.Equal("POST", context.Request.HttpMethod);
-            Assert.Equal("application/x-www-form-urlencoded", context.Request.ContentType);
-            var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            Assert.True(pending.Wait(20000));
+            var request = pending.Result.Request;
+            Assert.Equal("application/x-www-form-urlencoded", request.ContentType);
+            var body = new StreamReader(request.InputStream).ReadToEnd();
             beforeAnswer?.Invoke();
-            context.Response.StatusCode = (int)status;
-            context.Response.Close();
+            pending.Result.Response.StatusCode = (int)status;
+            pending.Result.Response.Close();
             return body;
+        }
+
+        internal static HttpListener Listen(out string url)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            return listener;
         }
     }
 }

@@ -13,15 +13,9 @@ namespace WDTeenyInstaller.Tests
         [Fact]
         public void DownloadsOverHttpWithItsTimeoutAndOverFile()
         {
-            using (var listener = TestServer.Start(out var url))
+            using (var listener = AnalitycsLoggerTests.Listen(out var url))
             {
-                // Served over http.
-                listener.GetContextAsync().ContinueWith(t =>
-                {
-                    var bytes = Encoding.UTF8.GetBytes("served");
-                    t.Result.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    t.Result.Response.Close();
-                });
+                listener.GetContextAsync().ContinueWith(t => t.Result.Response.Close(Encoding.UTF8.GetBytes("served"), false));
                 Assert.Equal("served", new WebDownload().DownloadString(url));
 
                 // Accepted but never answered.

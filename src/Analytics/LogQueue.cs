@@ -26,7 +26,6 @@ namespace WDTeenyInstaller.Analytics
             }
         }
 
-        // Removes exactly these entries; those added meanwhile stay.
         public void DeleteItems(List<string> items)
         {
             lock (_items)

@@ -3,9 +3,7 @@ using System.IO;
 
 namespace WDTeenyInstaller.Helpers
 {
-    /// <summary>
-    /// Appends lines to the local log file; safe to call from several threads.
-    /// </summary>
+    // Appends lines to the local log file, from any thread.
     public class Logger
     {
         private readonly object _lock = new object();

@@ -6,16 +6,7 @@ namespace WDTeenyInstaller.Model
 {
     public class Global
     {
-        // Instance.
-
-        static readonly Global instance = new Global();
-
-        public static Global Instance
-        {
-            get { return instance; }
-        }
-
-        // Properties.
+        public static Global Instance { get; } = new Global();
 
         public Guid UserGuid { get; } = Guid.NewGuid();
 
