@@ -76,15 +76,15 @@ namespace WDTeenyInstaller.Analytics
             Log(AnalyticsData.CreateConfigurationSuccessEvent(time));
         }
 
-        public void LogSoftwareDownloadStatus(bool isSuccess, string prooductName, string url, double? time, string error)
+        public void LogSoftwareDownloadStatus(bool isSuccess, string productName, string url, double? time, string error)
         {
             if (isSuccess)
             {
-                Log(AnalyticsData.CreateDownloadStatusSuccessEvent(prooductName, url, time));
+                Log(AnalyticsData.CreateDownloadStatusSuccessEvent(productName, url, time));
             }
             else
             {
-                Log(AnalyticsData.CreateDownloadStatusFailedEvent(prooductName, url, time, error));
+                Log(AnalyticsData.CreateDownloadStatusFailedEvent(productName, url, time, error));
             }
         }
 
